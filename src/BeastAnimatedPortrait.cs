@@ -1,0 +1,13 @@
+using UnityEngine;
+using System.Runtime.CompilerServices;
+
+namespace BeastFight
+{
+    /// <summary>
+    /// Empty ManagedBehaviour subclass; it adds no behaviour of its own.
+    /// </summary>
+    public class BeastAnimatedPortrait : ManagedBehaviour
+    {
+        
+    }
+}
