@@ -31,6 +31,8 @@ namespace BeastFight
 
         public static Trait harbingerTrait = GuidManager.GetEnumValue<Trait>(Plugin.GUID, "ultraHarbinger");
 
+        public static Trait dogmaDeathTrait = GuidManager.GetEnumValue<Trait>(Plugin.GUID, "dogmaDeath");
+
         public static GameObject beastAnimatedPortrait;
 
         public static List<AudioClip> addedSfx = new();
