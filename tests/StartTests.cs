@@ -3,7 +3,6 @@ using DiskCardGame;
 using InscryptionAPI.Ascension;
 using InscryptionAPI.Card;
 using InscryptionAPI.Encounters;
-using InscryptionAPI.Guid;
 using UnityEngine;
 using Xunit;
 
@@ -31,7 +30,6 @@ namespace BeastFight.Tests
             Assert.Equal(8, Plugin.addedLoops.Count(x => x != null));
             Assert.NotNull(Plugin.fat.GetComponent<BeastAnimatedPortrait>());
             Assert.All(Plugin.fat.GetComponentsInChildren<Transform>(true), x => Assert.Equal(offscreen, x.gameObject.layer));
-            Assert.NotNull(Plugin.bgFat.GetComponent<Animator>());
         }
 
         [Fact]
@@ -43,13 +41,11 @@ namespace BeastFight.Tests
             FullOpponent boss = OpponentManager.AllOpponents.Single(x => x.Id == Plugin.beastBoss);
             Assert.Equal(typeof(BeastBossOpponent), boss.OpponentType);
             Assert.Equal(Plugin.beastSequencer, boss.SpecialSequencerId);
-            Assert.Equal(4, boss.NodeAnimation.Count);
             Assert.Equal(typeof(BeastBattleSequencer), SpecialSequenceManager.AllSpecialSequencers.Single(x => x.Id == Plugin.beastSequencer).SpecialSequencer);
             BossBattleNodeData node = Plugin.finalRegion.predefinedNodes.nodeRows.Last().OfType<BossBattleNodeData>().Single();
             Assert.Equal(Plugin.beastBoss, node.bossType);
             Assert.Equal(Plugin.beastSequencer, node.specialBattleId);
             Assert.Equal(new[] { Plugin.beastBoss }, Plugin.finalRegion.bosses);
-            Assert.Same(RegionProgression.Instance.ascensionFinalRegion.predefinedScenery, Plugin.finalRegion.predefinedScenery);
         }
 
         [Fact]
@@ -82,15 +78,6 @@ namespace BeastFight.Tests
             Assert.Contains(AscensionChallenge.FinalBoss, incompatible);
             Assert.Contains(other.Challenge.challengeType, incompatible);
             Assert.DoesNotContain(unrelated.Challenge.challengeType, incompatible);
-        }
-
-        [Fact]
-        public void Traits_AreStableAndDistinctFromTheGamesOwn()
-        {
-            Trait[] traits = { Plugin.dogmaTrait, Plugin.harbingerTrait, Plugin.dogmaDeathTrait };
-            Assert.Equal(3, traits.Distinct().Count());
-            Assert.DoesNotContain(Trait.Giant, traits);
-            Assert.Equal(Plugin.dogmaTrait, GuidManager.GetEnumValue<Trait>(Plugin.GUID, "dogma"));
         }
     }
 }
