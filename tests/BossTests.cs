@@ -70,11 +70,11 @@ namespace BeastFight.Tests
             Assert.True(squatter.Dead);
             Assert.Null(Opponent[0].Card);
             Assert.Equal(new[] { 0f, 0f, 0.75f, 0f }, Loops.Take(4).Select(x => x.volume));
-            Run(harbingers[0].Die(false));
+            Run(harbingers[2].Die(false));
             Run(boss.NextHarbinger());
             Assert.Same(harbingers[3], Opponent[3].Card);
             Run(boss.NextHarbinger());
-            Assert.Same(harbingers[2], Opponent[2].Card);
+            Assert.Same(harbingers[0], Opponent[0].Card);
             Assert.Null(Opponent[3].Card);
             Assert.Equal(2, boss.harbingers.Count);
         }
