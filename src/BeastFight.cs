@@ -297,7 +297,7 @@ namespace BeastFight
 						// channel 4 is not touched.
 						for (int i = 0; i < 4; i++)
 						{
-							AudioController.Instance.SetLoopVolume(i == harbingers[currentHarbingerIndex].Item2.Index ? 0.75f : 0f, 1f, i, i == 0);
+							AudioController.Instance.SetLoopVolume(i == harbingers[currentHarbingerIndex].Item2.Index ? 0.75f : 0f, 1f, i, false);
 						}
 						// Any other living card that took over the home slot is killed first, so
 						// the harbinger can be reassigned there.

@@ -38,7 +38,11 @@ namespace BeastFight
                     if (random != null && random.Card != null)
                     {
                         yield return random.Card.TakeDamage(5, base.Card);
-                        yield return Singleton<BoardManager>.Instance.CreateCardInSlot(CardLoader.GetCardByName("beast_Stalactite"), random, 0.1f, true);
+                        // The stalactite only takes a slot that the strike has emptied.
+                        if (random.Card == null)
+                        {
+                            yield return Singleton<BoardManager>.Instance.CreateCardInSlot(CardLoader.GetCardByName("beast_Stalactite"), random, 0.1f, true);
+                        }
                     }
                 }
             }

@@ -33,6 +33,17 @@ namespace BeastFight.Tests
             Assert.False(sigil.willTrigger);
         }
 
+        [Fact]
+        public void Stalactites_ASurvivor_KeepsItsSlot()
+        {
+            Stalactites sigil = Create("beast_!GIANTCARD_BEAST", Opponent[0]).GetComponent<Stalactites>();
+            PlayableCard target = Create(Plain(6), Player[1]);
+            sigil.willTrigger = true;
+            Run(sigil.OnUpkeep(false));
+            Assert.Equal(1, target.Health);
+            Assert.Same(target, Player[1].Card);
+        }
+
         static Bomber ResolvedBomber()
         {
             Bomber bomber = Create("beast_War", Opponent[2]).GetComponent<Bomber>();
