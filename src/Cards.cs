@@ -10,7 +10,7 @@ namespace BeastFight
         {
             // Hell Strike has no behaviour class: the GetOpposingSlots patch is all that it does.
             hellStrikeAbility = AbilityManager.New(Plugin.GUID, "Hell Strike", "[creature] strikes the two opposing spaces in the middle of the board.", null, LoadTexture("hellstrike.png")).Id;
-            placeStalactitesAbility = AbilityManager.New(Plugin.GUID, "Stalactites", "Every other upkeep, a stalactite falls on a random opposing card, dealing 5 damage, and a Stalactite is placed in its space.", typeof(Stalactites), LoadTexture("stalactites.png")).Id;
+            placeStalactitesAbility = AbilityManager.New(Plugin.GUID, "Stalactites", "Every other upkeep, a stalactite falls on a random opposing card, dealing 5 damage, and a Stalactite is placed in its space if the card dies.", typeof(Stalactites), LoadTexture("stalactites.png")).Id;
             bomberAbility = AbilityManager.New(Plugin.GUID, "Bomber", "When [creature] returns to the board, it throws a bomb at a random opposing card, dealing 4 damage.", typeof(Bomber), LoadTexture("bomber.png")).Id;
 
             var forceEmission = CardAppearanceBehaviourManager.Add(Plugin.GUID, "ForceEmission", typeof(ForceEmission)).Id;
