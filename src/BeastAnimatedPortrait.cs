@@ -1,6 +1,3 @@
-using UnityEngine;
-using System.Runtime.CompilerServices;
-
 namespace BeastFight
 {
     /// <summary>

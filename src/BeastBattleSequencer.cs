@@ -1,11 +1,8 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using DiskCardGame;
 using UnityEngine;
-using UnityEngine.Rendering;
 using System.Linq;
-using HarmonyLib;
 
 namespace BeastFight
 {

@@ -1,11 +1,7 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using BepInEx;
-using BepInEx.Configuration;
 using DiskCardGame;
-using HarmonyLib;
 using Pixelplacement;
 using UnityEngine;
 

@@ -2,19 +2,14 @@ using BepInEx;
 using HarmonyLib;
 using UnityEngine;
 using System.IO;
-using InscryptionAPI.Card;
 using System.Collections.Generic;
 using DiskCardGame;
 using InscryptionAPI.Ascension;
 using InscryptionAPI.Helpers;
-using UnityEngine.XR.WSA;
 using InscryptionAPI.Encounters;
 using System.Collections;
 using System.Linq;
 using InscryptionAPI.Guid;
-using Pixelplacement;
-using UnityEngine.Rendering.PostProcessing;
-using InscryptionAPI.Regions;
 
 namespace BeastFight
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using DiskCardGame;
-using UnityEngine;
 
 namespace BeastFight
 {

@@ -1,11 +1,5 @@
-using BepInEx;
-using BepInEx.Configuration;
 using DiskCardGame;
-using HarmonyLib;
-using InscryptionAPI.Card;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using System.Runtime.CompilerServices;
 
 namespace BeastFight
 {

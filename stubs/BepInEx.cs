@@ -20,8 +20,3 @@ namespace BepInEx
         }
     }
 }
-
-namespace BepInEx.Configuration
-{
-    public class ConfigFile { }
-}

@@ -126,11 +126,6 @@ namespace InscryptionAPI.Encounters
     }
 }
 
-namespace InscryptionAPI.Regions
-{
-    public static class RegionManager { }
-}
-
 namespace InscryptionAPI.Card
 {
     public class FullAbility

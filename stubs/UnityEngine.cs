@@ -488,18 +488,3 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => active;
     }
 }
-
-namespace UnityEngine.Rendering
-{
-    public enum ShadowCastingMode { Off, On }
-}
-
-namespace UnityEngine.Rendering.PostProcessing
-{
-    public class PostProcessProfile : ScriptableObject { }
-}
-
-namespace UnityEngine.XR.WSA
-{
-    public class WorldAnchor : Component { }
-}
