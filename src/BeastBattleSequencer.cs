@@ -75,7 +75,7 @@ namespace BeastFight
             {
                 // The music swap happens only in the first phase; after a life is lost the loops
                 // are left alone.
-                if ((TurnManager.Instance.Opponent.NumLives == TurnManager.Instance.Opponent.StartingLives))
+                if (TurnManager.Instance.Opponent.NumLives == TurnManager.Instance.Opponent.StartingLives)
                 {
                     float musTransitionTime = 1.25f;
                     // Fades loop 0 out and loop 1 in over the same 1.25 seconds so the tracks

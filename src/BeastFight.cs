@@ -318,7 +318,7 @@ namespace BeastFight
 
 			// Off-board harbingers are not on the board, so ClearBoard does not reach them. They
 			// are destroyed here explicitly.
-			harbingers.ForEach(x => { if (x.Item1 != null) UnityEngine.Object.Destroy(x.Item1?.gameObject); });
+			harbingers.ForEach(x => { if (x.Item1 != null) UnityEngine.Object.Destroy(x.Item1.gameObject); });
 			harbingers.Clear();
 
 			OpponentAnimationController.Instance.SetBodyRotation(new Vector3(10f, 180f, 0f), 0.3f);
@@ -387,14 +387,13 @@ namespace BeastFight
 		{
 			if (shown)
 			{
-				Color color;
-				color = new Color32((byte)16, (byte)16, (byte)16, byte.MaxValue);
+				Color color = new Color32(16, 16, 16, byte.MaxValue);
 				
 				Singleton<TableVisualEffectsManager>.Instance.ChangeTableColors(color, color, this.InteractablesGlowColor, new Color(0.25f, 0.25f, 0.25f), Color.gray, new Color(0.75f, 0.75f, 0.75f), Color.gray, new Color(0.75f, 0.75f, 0.75f), Color.white);
 				LeshyAnimationController.Instance.SetEyesTexture(staticEyeTextures[0]);
 				// Adds a fresh AnimatingSprite each time it is shown. Hiding destroys the one last
 				// stored.
-				staticEyesAnimation = LeshyAnimationController.Instance.eyesRenderer.gameObject.gameObject.AddComponent<AnimatingSprite>();
+				staticEyesAnimation = LeshyAnimationController.Instance.eyesRenderer.gameObject.AddComponent<AnimatingSprite>();
 				staticEyesAnimation.textureFrames = new List<Texture2D>(staticEyeTextures);
 				staticEyesAnimation.StartAnimating();
 			}

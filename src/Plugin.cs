@@ -87,24 +87,21 @@ namespace BeastFight
                 // why that line must come after this one.
                 dogmaTVPortrait.GetComponentsInChildren<Transform>(true).ToList().ForEach(x => { x.gameObject.layer = LayerMask.NameToLayer("CardOffscreen"); });
                 dogmaTVPortrait.transform.Find("Sprite").Find("emissionmask").GetComponentsInChildren<Transform>(true).ToList().ForEach(x => { x.gameObject.layer = LayerMask.NameToLayer("CardOffscreenEmission"); });
-                var addedAnim = dogmaTVPortrait.transform.Find("Sprite").Find("emissionmask").Find("static").gameObject.AddComponent<AnimatingSprite>();
-                addedAnim.frames = new List<Sprite>(list);
+                dogmaTVPortrait.transform.Find("Sprite").Find("emissionmask").Find("static").gameObject.AddComponent<AnimatingSprite>().frames = new List<Sprite>(list);
 
                 dogmaP1Portrait = assetBundle.LoadAsset<GameObject>("DogmaPortrait");
                 dogmaP1Portrait.transform.localScale = new Vector3(0.7935f, 0.5253f, 1f);
                 dogmaP1Portrait.transform.Find("Sprite").localPosition = new Vector3(0.0023f, 0f, 0f);
                 dogmaP1Portrait.GetComponentsInChildren<Transform>(true).ToList().ForEach(x => { x.gameObject.layer = LayerMask.NameToLayer("CardOffscreen"); });
                 dogmaP1Portrait.transform.Find("Sprite").Find("emissionmask").GetComponentsInChildren<Transform>(true).ToList().ForEach(x => { x.gameObject.layer = LayerMask.NameToLayer("CardOffscreenEmission"); });
-                var addedAnim2 = dogmaP1Portrait.transform.Find("Sprite").Find("emissionmask").Find("static").gameObject.AddComponent<AnimatingSprite>();
-                addedAnim2.frames = new List<Sprite>(list);
+                dogmaP1Portrait.transform.Find("Sprite").Find("emissionmask").Find("static").gameObject.AddComponent<AnimatingSprite>().frames = new List<Sprite>(list);
 
                 dogmaP2Portrait = assetBundle.LoadAsset<GameObject>("DogmaAngelPortrait");
                 dogmaP2Portrait.transform.localScale = new Vector3(0.7935f, 0.5253f, 1f);
                 dogmaP2Portrait.transform.Find("Sprite").localPosition = new Vector3(0.0023f, 0f, 0f);
                 dogmaP2Portrait.GetComponentsInChildren<Transform>(true).ToList().ForEach(x => { x.gameObject.layer = LayerMask.NameToLayer("CardOffscreen"); });
                 dogmaP2Portrait.transform.Find("Sprite").Find("emissionmask").GetComponentsInChildren<Transform>(true).ToList().ForEach(x => { x.gameObject.layer = LayerMask.NameToLayer("CardOffscreenEmission"); });
-                var addedAnim3 = dogmaP2Portrait.transform.Find("Sprite").Find("emissionmask").Find("static").gameObject.AddComponent<AnimatingSprite>();
-                addedAnim3.frames = new List<Sprite>(list);
+                dogmaP2Portrait.transform.Find("Sprite").Find("emissionmask").Find("static").gameObject.AddComponent<AnimatingSprite>().frames = new List<Sprite>(list);
 
                 starvationPortrait = assetBundle.LoadAsset<GameObject>("FaminePortrait");
                 starvationPortrait.transform.localScale = new Vector3(0.7935f, 0.5253f, 1f);
@@ -458,7 +455,7 @@ namespace BeastFight
             // Reset on every call so the postfix only reports a cut made by this same damage
             // sequence.
             DidReduceDamage = false;
-            if (!toPlayer && Singleton<TurnManager>.Instance?.Opponent != null && Singleton<TurnManager>.Instance.Opponent is BeastBossOpponent ? (Singleton<TurnManager>.Instance.Opponent as BeastBossOpponent).DamageShouldBeReduced() : false)
+            if (!toPlayer && Singleton<TurnManager>.Instance?.Opponent is BeastBossOpponent boss && boss.DamageShouldBeReduced())
             {
                 int originalDamage = damage;
                 // Caps the damage so the scale balance can reach at most 4 while this opponent
@@ -555,22 +552,22 @@ namespace BeastFight
         {
             // When the cap has cut the damage to zero or less, the original sequence is skipped
             // entirely. Only the taunt may play, and only once per opponent instance.
-            if (!toPlayer && Singleton<TurnManager>.Instance?.Opponent != null && Singleton<TurnManager>.Instance.Opponent is BeastBossOpponent && (Singleton<TurnManager>.Instance.Opponent as BeastBossOpponent).DamageShouldBeReduced() && damage <= 0)
+            if (!toPlayer && Singleton<TurnManager>.Instance?.Opponent is BeastBossOpponent boss && boss.DamageShouldBeReduced() && damage <= 0)
             {
-                if (!(Singleton<TurnManager>.Instance.Opponent as BeastBossOpponent).playedReducedDamageDialogue)
+                if (!boss.playedReducedDamageDialogue)
                 {
                     yield return Singleton<TextDisplayer>.Instance.ShowUntilInput("You fool. You think I will allow you to skip this battle earlier? Face your sins, you coward!");
-                    (Singleton<TurnManager>.Instance.Opponent as BeastBossOpponent).playedReducedDamageDialogue = true;
+                    boss.playedReducedDamageDialogue = true;
                 }
                 yield break;
             }
             // The original coroutine is yielded first, so the taunt follows the scale animation
             // rather than interrupting it.
             yield return res;
-            if (DidReduceDamage && Singleton<TurnManager>.Instance?.Opponent != null && Singleton<TurnManager>.Instance.Opponent is BeastBossOpponent && (Singleton<TurnManager>.Instance.Opponent as BeastBossOpponent).DamageShouldBeReduced() && !(Singleton<TurnManager>.Instance.Opponent as BeastBossOpponent).playedReducedDamageDialogue)
+            if (DidReduceDamage && Singleton<TurnManager>.Instance?.Opponent is BeastBossOpponent opponent && opponent.DamageShouldBeReduced() && !opponent.playedReducedDamageDialogue)
             {
                 yield return Singleton<TextDisplayer>.Instance.ShowUntilInput("You fool. You think I will allow you to skip this battle earlier? Face your sins, you coward!");
-                (Singleton<TurnManager>.Instance.Opponent as BeastBossOpponent).playedReducedDamageDialogue = true;
+                opponent.playedReducedDamageDialogue = true;
             }
         }
 
