@@ -159,12 +159,12 @@ namespace BeastFight
                     AudioController.Instance.SetLoopVolume(0.0f, musTransitionTime, 0, false);
                     AudioController.Instance.SetLoopVolume(0.75f, musTransitionTime, 1, false);
                 }
-                foreach (PlayableCard card2 in BoardManager.Instance.CardsOnBoard.Where((PlayableCard x) => x.Info.name == "beast_Dogma1"))
+                foreach (PlayableCard dogmaCard in BoardManager.Instance.CardsOnBoard.Where((PlayableCard x) => x.Info.name == "beast_Dogma1"))
                 {
-                    yield return card2.TransformIntoCard(CardLoader.GetCardByName("beast_Dogma2"), delegate ()
+                    yield return dogmaCard.TransformIntoCard(CardLoader.GetCardByName("beast_Dogma2"), delegate ()
                     {
-                        card2.RenderInfo.prefabPortrait = card2.Info.AnimatedPortrait;
-                        card2.RenderCard();
+                        dogmaCard.RenderInfo.prefabPortrait = dogmaCard.Info.AnimatedPortrait;
+                        dogmaCard.RenderCard();
                     }, null);
                 }
             }

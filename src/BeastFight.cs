@@ -220,15 +220,15 @@ namespace BeastFight
 			harbingers.AddRange(BoardManager.Instance.OpponentSlotsCopy.FindAll(x => x.Card != null && !x.Card.Dead).Select(x => (x.Card, x)));
 			for (int i = 0; i < harbingers.Count; i++)
 			{	
-				PlayableCard currentHarbinger = harbingers[i].Item1;
+				PlayableCard harbinger = harbingers[i].Item1;
 				// Every harbinger except the first is unassigned and lifted 5 units up out of
 				// view. It stays in harbingers for later rotation. Only index 0 remains on the
 				// board.
-				if (i > 0 && currentHarbinger != null)
+				if (i > 0 && harbinger != null)
 				{
-					currentHarbinger.UnassignFromSlot();
-					currentHarbinger.Slot = null;
-					Tween.Position(currentHarbinger.transform, currentHarbinger.transform.position + Vector3.up * 5f, 0.25f, 0f, Tween.EaseIn, Tween.LoopType.None, null, null, true);
+					harbinger.UnassignFromSlot();
+					harbinger.Slot = null;
+					Tween.Position(harbinger.transform, harbinger.transform.position + Vector3.up * 5f, 0.25f, 0f, Tween.EaseIn, Tween.LoopType.None, null, null, true);
 					yield return new WaitForSeconds(0.125f);
 				}
 			}

@@ -68,17 +68,17 @@ namespace BeastFight
 
         public void Awake()
         {
-            using (Stream str = CurrentAssembly.GetManifestResourceStream("BeastFight.Bundle.beastbundle"))
+            using (Stream stream = CurrentAssembly.GetManifestResourceStream("BeastFight.Bundle.beastbundle"))
             {
-                List<Sprite> list = new List<Sprite>();
+                List<Sprite> staticFrames = new List<Sprite>();
                 // Four static-noise frames are shared as copies by every portrait with a "static"
                 // child.
                 for (int i = 1; i <= 4; i++)
                 {
                     Texture2D texture = ResourceBank.Get<Texture2D>("Art/Cards/Special/Static_Card_" + i);
-                    list.Add(Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f)));
+                    staticFrames.Add(Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f)));
                 }
-                var assetBundle = AssetBundle.LoadFromStream(str);
+                var assetBundle = AssetBundle.LoadFromStream(stream);
                 dogmaTVPortrait = assetBundle.LoadAsset<GameObject>("DogmaTVPortrait");
                 dogmaTVPortrait.transform.localScale = new Vector3(0.7935f, 0.5253f, 1f);
                 dogmaTVPortrait.transform.Find("Sprite").localPosition = new Vector3(0.0023f, 0.14905f, 0f);
@@ -87,21 +87,21 @@ namespace BeastFight
                 // why that line must come after this one.
                 dogmaTVPortrait.GetComponentsInChildren<Transform>(true).ToList().ForEach(x => { x.gameObject.layer = LayerMask.NameToLayer("CardOffscreen"); });
                 dogmaTVPortrait.transform.Find("Sprite").Find("emissionmask").GetComponentsInChildren<Transform>(true).ToList().ForEach(x => { x.gameObject.layer = LayerMask.NameToLayer("CardOffscreenEmission"); });
-                dogmaTVPortrait.transform.Find("Sprite").Find("emissionmask").Find("static").gameObject.AddComponent<AnimatingSprite>().frames = new List<Sprite>(list);
+                dogmaTVPortrait.transform.Find("Sprite").Find("emissionmask").Find("static").gameObject.AddComponent<AnimatingSprite>().frames = new List<Sprite>(staticFrames);
 
                 dogmaP1Portrait = assetBundle.LoadAsset<GameObject>("DogmaPortrait");
                 dogmaP1Portrait.transform.localScale = new Vector3(0.7935f, 0.5253f, 1f);
                 dogmaP1Portrait.transform.Find("Sprite").localPosition = new Vector3(0.0023f, 0f, 0f);
                 dogmaP1Portrait.GetComponentsInChildren<Transform>(true).ToList().ForEach(x => { x.gameObject.layer = LayerMask.NameToLayer("CardOffscreen"); });
                 dogmaP1Portrait.transform.Find("Sprite").Find("emissionmask").GetComponentsInChildren<Transform>(true).ToList().ForEach(x => { x.gameObject.layer = LayerMask.NameToLayer("CardOffscreenEmission"); });
-                dogmaP1Portrait.transform.Find("Sprite").Find("emissionmask").Find("static").gameObject.AddComponent<AnimatingSprite>().frames = new List<Sprite>(list);
+                dogmaP1Portrait.transform.Find("Sprite").Find("emissionmask").Find("static").gameObject.AddComponent<AnimatingSprite>().frames = new List<Sprite>(staticFrames);
 
                 dogmaP2Portrait = assetBundle.LoadAsset<GameObject>("DogmaAngelPortrait");
                 dogmaP2Portrait.transform.localScale = new Vector3(0.7935f, 0.5253f, 1f);
                 dogmaP2Portrait.transform.Find("Sprite").localPosition = new Vector3(0.0023f, 0f, 0f);
                 dogmaP2Portrait.GetComponentsInChildren<Transform>(true).ToList().ForEach(x => { x.gameObject.layer = LayerMask.NameToLayer("CardOffscreen"); });
                 dogmaP2Portrait.transform.Find("Sprite").Find("emissionmask").GetComponentsInChildren<Transform>(true).ToList().ForEach(x => { x.gameObject.layer = LayerMask.NameToLayer("CardOffscreenEmission"); });
-                dogmaP2Portrait.transform.Find("Sprite").Find("emissionmask").Find("static").gameObject.AddComponent<AnimatingSprite>().frames = new List<Sprite>(list);
+                dogmaP2Portrait.transform.Find("Sprite").Find("emissionmask").Find("static").gameObject.AddComponent<AnimatingSprite>().frames = new List<Sprite>(staticFrames);
 
                 starvationPortrait = assetBundle.LoadAsset<GameObject>("FaminePortrait");
                 starvationPortrait.transform.localScale = new Vector3(0.7935f, 0.5253f, 1f);
@@ -160,8 +160,8 @@ namespace BeastFight
             Plugin.beastBoss = OpponentManager.Add(Plugin.GUID, "BeastBossOpponent", Plugin.beastSequencer, typeof(BeastBossOpponent), new() { LoadTexture("beastnode1.png"), LoadTexture("beastnode2.png"), LoadTexture("beastnode3.png"), LoadTexture("beastnode4.png") }).Id;
             // Visual settings come from the first region, while the predefined scenery comes from
             // the vanilla ascension final region.
-            var origRegion = RegionProgression.Instance.regions[0];
-            var origRegion2 = RegionProgression.Instance.ascensionFinalRegion;
+            var firstRegion = RegionProgression.Instance.regions[0];
+            var vanillaFinalRegion = RegionProgression.Instance.ascensionFinalRegion;
             finalRegion = new RegionData
             {
                 ambientLoopId = "",
@@ -175,19 +175,19 @@ namespace BeastFight
             finalRegion.bossPrepCondition = null;
             finalRegion.bossPrepEncounter = null;
             finalRegion.consumableItems = new();
-            finalRegion.dustParticlesDisabled = origRegion.dustParticlesDisabled;
-            finalRegion.mapParticlesPrefabs = origRegion.mapParticlesPrefabs;
+            finalRegion.dustParticlesDisabled = firstRegion.dustParticlesDisabled;
+            finalRegion.mapParticlesPrefabs = firstRegion.mapParticlesPrefabs;
             finalRegion.encounters = new();
             finalRegion.fillerScenery = new();
             finalRegion.scarceScenery = new();
-            finalRegion.predefinedScenery = origRegion2.predefinedScenery;
-            finalRegion.fogAlpha = origRegion.fogAlpha;
-            finalRegion.fogEnabled = origRegion.fogEnabled;
-            finalRegion.fogProfile = origRegion.fogProfile;
+            finalRegion.predefinedScenery = vanillaFinalRegion.predefinedScenery;
+            finalRegion.fogAlpha = firstRegion.fogAlpha;
+            finalRegion.fogEnabled = firstRegion.fogEnabled;
+            finalRegion.fogProfile = firstRegion.fogProfile;
             finalRegion.likelyCards = new();
-            finalRegion.mapAlbedo = origRegion.mapAlbedo;
-            finalRegion.mapEmission = origRegion.mapEmission;
-            finalRegion.mapEmissionColor = origRegion.mapEmissionColor;
+            finalRegion.mapAlbedo = firstRegion.mapAlbedo;
+            finalRegion.mapEmission = firstRegion.mapEmission;
+            finalRegion.mapEmissionColor = firstRegion.mapEmissionColor;
             finalRegion.silenceCabinAmbience = false;
             finalRegion.terrainCards = new();
             // Three rows: a start node, four service nodes, then the boss node.
@@ -271,10 +271,10 @@ namespace BeastFight
                 __result = new List<CardSlot>();
                 // A card on the opponent's side targets player slots, and a player card targets
                 // opponent slots.
-                List<CardSlot> list = __instance.OpponentCard ? Singleton<BoardManager>.Instance.PlayerSlotsCopy : Singleton<BoardManager>.Instance.OpponentSlotsCopy;
+                List<CardSlot> opposingSlots = __instance.OpponentCard ? Singleton<BoardManager>.Instance.PlayerSlotsCopy : Singleton<BoardManager>.Instance.OpponentSlotsCopy;
                 // Assumes the opposing row has at least three slots.
-                __result.Add(list[1]);
-                __result.Add(list[2]);
+                __result.Add(opposingSlots[1]);
+                __result.Add(opposingSlots[2]);
                 if (__instance.HasAbility(Ability.SplitStrike))
                 {
                     ProgressionData.SetAbilityLearned(Ability.SplitStrike);
@@ -320,39 +320,39 @@ namespace BeastFight
                 AudioController.Instance.PlaySound2D("blood_laser_strong_1", MixerGroup.TableObjectsSFX);
                 Singleton<TableVisualEffectsManager>.Instance.ThumpTable(0.2f);
                 var cam = Singleton<CardRenderCamera>.Instance.GetLiveRenderCamera(__instance.Card.StatsLayer);
-                var animObj = cam?.GetComponentInChildren<BeastAnimatedPortrait>();
-                var anim = animObj?.GetComponentInChildren<Animator>();
-                var animationObj = anim?.transform?.Find("Body")?.gameObject;
+                var portrait = cam?.GetComponentInChildren<BeastAnimatedPortrait>();
+                var anim = portrait?.GetComponentInChildren<Animator>();
+                var bodyObj = anim?.transform?.Find("Body")?.gameObject;
                 var shootObj = anim?.transform?.Find("Shoot")?.gameObject;
                 // The body sprite is hidden while the shoot pose shows. Both are restored below
                 // once the line object is destroyed.
-                animationObj?.SetActive(false);
+                bodyObj?.SetActive(false);
                 shootObj?.SetActive(true);
 
-                LineRenderer lr = new GameObject("Line").AddComponent<LineRenderer>();
+                LineRenderer line = new GameObject("Line").AddComponent<LineRenderer>();
                 // The line borrows the portrait's sprite material and falls back to null if the
                 // portrait is not found on the live render camera.
-                lr.material = animObj?.GetComponentInChildren<SpriteRenderer>()?.material;
-                lr.startColor = Color.red;
-                lr.endColor = Color.red;
-                lr.startWidth = 0f;
-                lr.endWidth = 1.5f;
-                lr.widthCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.125f, 1.7f), new Keyframe(0.25f, 3f), new Keyframe(1f, 3f));
+                line.material = portrait?.GetComponentInChildren<SpriteRenderer>()?.material;
+                line.startColor = Color.red;
+                line.endColor = Color.red;
+                line.startWidth = 0f;
+                line.endWidth = 1.5f;
+                line.widthCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.125f, 1.7f), new Keyframe(0.25f, 3f), new Keyframe(1f, 3f));
                 // Starts invisible. TweenLineWidth scales the multiplier from 0 to 1 and back over
                 // the given time each way.
-                lr.widthMultiplier = 0f;
+                line.widthMultiplier = 0f;
                 Vector3 pos = __instance.Card.transform.position + Vector3.up * 0.05f + Vector3.right * 2.05f + Vector3.forward;
                 // A player target is pulled back one unit toward the player. A card target is
                 // dropped slightly so the beam meets the slot surface.
                 Vector3 target = targetSlot.transform.position + (attackPlayer ? Vector3.back : Vector3.zero) + (attackPlayer ? Vector3.zero : Vector3.down * 0.05f);
-                lr.SetPositions(new Vector3[] { pos, target });
-                lr.alignment = LineAlignment.TransformZ;
-                CustomCoroutine.Instance.StartCoroutine(TweenLineWidth(lr, attackPlayer, __instance, 0.2f));
+                line.SetPositions(new Vector3[] { pos, target });
+                line.alignment = LineAlignment.TransformZ;
+                CustomCoroutine.Instance.StartCoroutine(TweenLineWidth(line, attackPlayer, __instance, 0.2f));
                 // The restore waits on Unity's destroyed-object equality, which becomes true when
                 // TweenLineWidth destroys the line.
-                CustomCoroutine.WaitOnConditionThenExecute(()=>lr == null, () =>
+                CustomCoroutine.WaitOnConditionThenExecute(()=>line == null, () =>
                 {
-                    animationObj?.SetActive(true);
+                    bodyObj?.SetActive(true);
                     shootObj?.SetActive(false);
                 });
 
@@ -380,9 +380,9 @@ namespace BeastFight
                 }
                 yield break;
             }
-            float ela = 0f;
+            float elapsed = 0f;
             line.widthMultiplier = 0f;
-            while (ela < time)
+            while (elapsed < time)
             {
                 if (line == null)
                 {
@@ -397,8 +397,8 @@ namespace BeastFight
                     }
                     yield break;
                 }
-                ela += Time.deltaTime;
-                line.widthMultiplier = Mathf.Lerp(0f, 1f, ela / time);
+                elapsed += Time.deltaTime;
+                line.widthMultiplier = Mathf.Lerp(0f, 1f, elapsed / time);
                 yield return new WaitForEndOfFrame();
             }
             // The impact lands at full width, between the grow and shrink phases.
@@ -421,8 +421,8 @@ namespace BeastFight
                 yield break;
             }
             line.widthMultiplier = 1f;
-            ela = 0f;
-            while (ela < time)
+            elapsed = 0f;
+            while (elapsed < time)
             {
                 // A line destroyed during the fade ends the animation early but still clears the
                 // flag.
@@ -432,8 +432,8 @@ namespace BeastFight
                     yield return new WaitForSeconds(0.1f);
                     yield break;
                 }
-                ela += Time.deltaTime;
-                line.widthMultiplier = Mathf.Lerp(1f, 0f, ela / time);
+                elapsed += Time.deltaTime;
+                line.widthMultiplier = Mathf.Lerp(1f, 0f, elapsed / time);
                 yield return new WaitForEndOfFrame();
             }
             if (line != null)
@@ -498,9 +498,9 @@ namespace BeastFight
                 yield return new WaitForSeconds(0.1f);
                 // Prefers the first empty opponent slot. If every slot is full, a random occupant
                 // is killed to make room.
-                CardSlot moonCardSlot = Singleton<BoardManager>.Instance.OpponentSlotsCopy.Find((CardSlot x) => x.Card == null);
+                CardSlot famineSlot = Singleton<BoardManager>.Instance.OpponentSlotsCopy.Find((CardSlot x) => x.Card == null);
                 bool didKillBeast = false;
-                if (moonCardSlot == null)
+                if (famineSlot == null)
                 {
                     CardSlot randomSlot = Singleton<BoardManager>.Instance.OpponentSlotsCopy[UnityEngine.Random.Range(0, Singleton<BoardManager>.Instance.OpponentSlotsCopy.Count)];
                     // Killing the Giant here is a real outcome of the random pick, and it triggers
@@ -511,7 +511,7 @@ namespace BeastFight
                     }
                     yield return randomSlot.Card.Die(false, null, true);
                     yield return new WaitForSeconds(0.25f);
-                    moonCardSlot = randomSlot;
+                    famineSlot = randomSlot;
                 }
                 CardInfo cardInfo = CardLoader.GetCardByName("beast_Famine");
                 // The spawned card gains +N/+N, where N is the number of turns already spent
@@ -530,7 +530,7 @@ namespace BeastFight
                 // The mod is added to the CardInfo returned by GetCardByName before the card is
                 // created in the slot, so the spawned card is built with the bonus.
                 cardInfo.Mods.Add(mod);
-                yield return Singleton<BoardManager>.Instance.CreateCardInSlot(cardInfo, moonCardSlot, 0.1f, false);
+                yield return Singleton<BoardManager>.Instance.CreateCardInSlot(cardInfo, famineSlot, 0.1f, false);
                 if (didKillBeast)
                 {
                     yield return Singleton<TextDisplayer>.Instance.ShowUntilInput("wait what the fuck??? wasnt beast supposed to gain +1 attack?? what????");

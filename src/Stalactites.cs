@@ -33,14 +33,14 @@ namespace BeastFight
                 slots.RemoveAll((CardSlot x) => x == null || x.Card == null || x.Card.Dead);
                 if (slots.Count > 0)
                 {
-                    CardSlot random = slots[SeededRandom.Range(0, slots.Count, base.GetRandomSeed())];
-                    if (random != null && random.Card != null)
+                    CardSlot target = slots[SeededRandom.Range(0, slots.Count, base.GetRandomSeed())];
+                    if (target != null && target.Card != null)
                     {
-                        yield return random.Card.TakeDamage(5, base.Card);
+                        yield return target.Card.TakeDamage(5, base.Card);
                         // The stalactite only takes a slot that the strike has emptied.
-                        if (random.Card == null)
+                        if (target.Card == null)
                         {
-                            yield return Singleton<BoardManager>.Instance.CreateCardInSlot(CardLoader.GetCardByName("beast_Stalactite"), random, 0.1f, true);
+                            yield return Singleton<BoardManager>.Instance.CreateCardInSlot(CardLoader.GetCardByName("beast_Stalactite"), target, 0.1f, true);
                         }
                     }
                 }
